@@ -1,5 +1,6 @@
+using System;
+using System.Configuration;
 using System.Windows.Forms;
-using KCsplit;
 
 namespace ObveZa
 {
@@ -27,5 +28,24 @@ namespace ObveZa.app
     public enum PvType
     {
         ERROR = 1, TIMEOUT = 2, HH = 10, LL = 11, NUMB = 100
+    }
+    /// <summary>
+    /// 全局配置：仪表型号，串口名称和波特率（读自程序的.config）
+    /// </summary>
+    public static class Cinf
+    {
+        public static METERID MeterID { get; set; } = METERID.SYL53X2PS;
+        public static string PortName { get; set; } = ConfigurationManager.AppSettings["PortName"] ?? "COM1";
+        public static int BaudRate { get; set; } = Convert.ToInt32(ConfigurationManager.AppSettings["BaudRate"] ?? "9600");
+    }
+    /// <summary>
+    /// 消息框
+    /// </summary>
+    public static class CMessageBox
+    {
+        public static void ShowMsg(string msg, MessageBoxIcon icon)
+        {
+            MessageBox.Show(msg, "ObveZa", MessageBoxButtons.OK, icon);
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace ObveZa.app
         {
             DataTable dt = new DataTable("fill");
             using (cn =
-                    new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=KCCommun.dat;Jet OLEDB:Database Password=DB_PASSWORD_PLACEHOLDER"))
+                    new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=KCCommun.dat;Jet OLEDB:Database Password=YOUR_DB_PASSWORD"))
             {
                 cmd = new OleDbCommand(sql, cn);
                 var da = new OleDbDataAdapter(cmd);
