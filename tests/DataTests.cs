@@ -102,6 +102,10 @@ namespace ObveZa.Tests
             backup();
             Assert.Equal(3, new Cdata2().searchdate(day1, day2, meters, 202).Rows.Count);
             Assert.Equal(new[] { 0x100, 0x101, 0x203 }, new Cdata2().searchdate2(day1, day2, meters, 202).Keys.OrderBy(k => k));
+
+            File.WriteAllText("data/record2.mdb", "damaged");
+            Assert.ThrowsAny<Exception>(() => data.addnv(new List<Cinsert>() { reading(2, 0, "6.5", day1), reading(3, 0, "7.5", day1) }));
+            Assert.Equal(1, data.recoders("3")[0]);
         }
 
         [Fact]

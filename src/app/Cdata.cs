@@ -51,6 +51,7 @@ namespace ObveZa.app
         /// <param name="intable"></param>
         public void addnv(List<Cinsert> intable)
         {
+            Exception err = null;
             for (int i = 0; i < 8; i++)
             {
                 var r = (from rx in intable where rx.Addr % 8 == i select rx).ToArray();//分8张表插入数据，使每张表的数据不会太大
@@ -76,11 +77,14 @@ namespace ObveZa.app
                             }
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        err = ex;//其余文件照常插入，完毕后再报给调用者
                     }
                 }
             }
+            if (err != null)
+                throw err;
         }
         #endregion
 
@@ -173,6 +177,7 @@ namespace ObveZa.app
                                     });
                                 }
                             }
+                            rd.Close();
                         }
                     }
                     #endregion

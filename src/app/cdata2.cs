@@ -107,6 +107,7 @@ namespace ObveZa.app
                                     ListPv.Add(new CPv() { Pvdate = Convert.ToDateTime(dr["pvDate"]), PvValue = Convert.ToSingle(dr["pv"]) });
                                 }
                             }
+                            dr.Close();
                         }
                     }
                 }

@@ -108,6 +108,7 @@ namespace System.Data.OleDb
         public bool HasRows { get { return inner.HasRows; } }
         public bool Read() { return inner.Read(); }
         public object this[string name] { get { return inner[name]; } }
+        public void Close() { inner.Dispose(); }
         public void Dispose() { inner.Dispose(); }
     }
 
