@@ -224,8 +224,7 @@ namespace ObveZa.app
         #region//清空数据表
         public void cleartable(string dtname)
         {
-            string[] dt = new string[2];
-            dt = dtname.Split(':');
+            string[] dt = dtname.Split(':');
             if (dt[0] == "8")
             {
                 using (cn = new OleDbConnection(Ygdata + "Cache" + ".mdb"))
